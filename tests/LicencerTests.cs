@@ -96,6 +96,7 @@ namespace Jalbetor.Tests
         {
             Licencer licencer = new Licencer(_dir);
             Assert.Equal(Md5(GetHardwareInfo.GetCpuID()), licencer.UserID);
+            Assert.NotEqual(Md5("unknown"), licencer.UserID);
             Assert.Equal(licencer.UserID, licencer.GetUserID());
             Assert.Equal(Md5(licencer.UserID), licencer.ExportLicenseID(licencer.UserID));
         }
