@@ -1,8 +1,11 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Jalbetor.WinForm;
 using Jalbetor.Windows;
 using Xunit;
 
@@ -26,6 +29,45 @@ namespace Jalbetor.Tests
             Assert.Contains(GetHardwareInfo.GetLocalMAC(), macs);
             var ips = nics.SelectMany(n => n.GetIPProperties().UnicastAddresses).Where(a => a.Address.AddressFamily == AddressFamily.InterNetwork);
             Assert.Contains(GetHardwareInfo.GetLocalIP(), ips.Select(a => a.Address.ToString()));
+        }
+
+        [Fact]
+        public void AppIsActiveOnSecondCheck()
+        {
+            AppCheck.CheckAppIsActive();
+            Assert.True(AppCheck.CheckAppIsActive());
+        }
+
+        [Fact]
+        public void AdminCheckMatchesUser()
+        {
+            Assert.Equal(Environment.UserName == "root", AppCheck.CheckRunAsAdmin());
+            //已是管理员时不重启
+            if (AppCheck.CheckRunAsAdmin()) AppCheck.RunAppWithAdmin();
+        }
+
+        [Fact]
+        public void FileIsOccupiedOnlyWhenItCannotBeOpened()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "free");
+            Assert.False(AppCheck.FileIsOccupied(path));
+            File.Delete(path);
+            Assert.True(AppCheck.FileIsOccupied(path));
+        }
+
+        [Fact]
+        public void WindowEffectsRunOnRealForm()
+        {
+            using (Form form = new Form())
+            {
+                form.Show();
+                form.WindowFlash();
+                Win32API.MoveControl(form.Handle);
+                Win32API.SetShadowWithForm(form.Handle);
+                Win32API.SetTransparency(form.Handle);
+                Win32API.EnableFrostedGlass(form.Handle);
+            }
         }
     }
 }
