@@ -108,6 +108,9 @@ namespace Jalbetor.Tests
             string shown = Dialogs.Run(licencer.ShowDialog).Single();
             Assert.Contains(licencer.UserID, shown);
             Assert.Contains(nameof(Licencer.LicCodes.NoLicErr), shown);
+            //不是许可证的文件也能显示
+            File.WriteAllText(Path.Combine(LicDir, "bad.zip"), "not a licence");
+            Assert.Contains(licencer.UserID, Dialogs.Run(licencer.ShowDialog).Single());
         }
 
         [Fact]

@@ -40,13 +40,14 @@ namespace Jalbetor.License
         private void ShowState()
         {
             Licencer.LicCodes code = _licencer.LicCode;
+            LicInfo lic = _licencer.Lic; //非法许可证文件时为 null
             _txtInfo.Lines = new string[]
             {
                 "软件名称：" + _licencer.SoftName,
                 "用户ID：" + _licencer.UserID,
                 "许可状态：" + code,
-                "注册时间：" + _licencer.Lic.RegTime,
-                "到期时间：" + _licencer.Lic.StopTime
+                "注册时间：" + lic?.RegTime,
+                "到期时间：" + lic?.StopTime
             };
         }
 
