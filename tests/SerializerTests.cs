@@ -80,6 +80,9 @@ namespace Jalbetor.Tests
             File.WriteAllText(PathOf("bad.zip"), "not serialized");
             Assert.Null(BinarySerializerXOR.LoadBinaryFileXOR(PathOf("bad.zip")));
             Assert.Null(BinarySerializerXOR.GetOjbFromFile(PathOf("bad.zip")));
+            //XOR 文件中框架的类型不还原
+            BinarySerializerXOR.SaveToBinaryFileXOR(PathOf("v.zip"), new Version(1, 2));
+            Assert.Null(BinarySerializerXOR.LoadBinaryFileXOR(PathOf("v.zip")));
         }
 
         [Fact]

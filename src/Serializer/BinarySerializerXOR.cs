@@ -80,6 +80,7 @@ namespace Jalbetor.Serializer
             using (MemoryStream ms = new MemoryStream(arrIn))
             {
                 if (Formatter == null) Formatter = new BinaryFormatter();
+                Formatter.Binder = new OwnTypesBinder();
                 try
                 {
                     result = Formatter.Deserialize(ms);
@@ -125,6 +126,19 @@ namespace Jalbetor.Serializer
                 arr[i] = (byte)(arr[i] ^ 0xFF);
             }
             Array.Reverse(arr);
+        }
+        //只还原程序自身的类型，拒绝框架中的类型，防止非法文件借反序列化执行代码
+        private class OwnTypesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (type.Assembly == typeof(object).Assembly || type.Assembly.GlobalAssemblyCache)
+                {
+                    throw new SerializationException("不允许的类型：" + type);
+                }
+                return type;
+            }
         }
         private static bool WriteFile(string filename, byte[] arr)
         {
