@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 using Jalbetor.WinForm;
 using Jalbetor.Windows;
@@ -34,7 +35,12 @@ namespace Jalbetor.Tests
         [Fact]
         public void AppIsActiveOnSecondCheck()
         {
-            AppCheck.CheckAppIsActive();
+            //首次检测的线程结束并回收后，互斥量仍在
+            Thread first = new Thread(() => AppCheck.CheckAppIsActive());
+            first.Start();
+            first.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Assert.True(AppCheck.CheckAppIsActive());
         }
 

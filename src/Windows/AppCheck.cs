@@ -11,6 +11,7 @@ namespace Jalbetor.Windows
 {
     public class AppCheck
     {
+        private static Mutex run; //保持引用，防止被回收后互斥量被释放
         /// <summary>
         /// 检测程序是否已经启动
         /// </summary>
@@ -18,7 +19,7 @@ namespace Jalbetor.Windows
         public static bool CheckAppIsActive()
         {
             bool isRun = false;
-            Mutex run = new Mutex(true, Process.GetCurrentProcess().ProcessName, out isRun);
+            run = new Mutex(true, Process.GetCurrentProcess().ProcessName, out isRun);
 
             return !isRun;
         }
