@@ -121,7 +121,7 @@ namespace Jalbetor.Windows
 
             foreach (ManagementObject item in theMachineObjects)
             {
-                var serviceName = item["ServiceName"] as string;
+                var serviceName = item["ServiceName"] as string ?? "";
                 //过滤掉VWware虚拟网卡
                 if ((bool)item["IPEnabled"] && !serviceName.ToLower().Contains("vmnetadapter")
                     && !serviceName.ToLower().Contains("ppoe") && !serviceName.ToLower().Contains("bthpan")
