@@ -15,10 +15,12 @@ namespace Jalbetor.Serializer
         {
             try
             {
-                FileStream file = new FileStream(path, FileMode.Create, FileAccess.Write);
-                BinaryFormatter binFmt = new BinaryFormatter();
-                binFmt.Serialize(file, obj);
-                file.Close();
+                using (FileStream file = new FileStream(path, FileMode.Create, FileAccess.Write))
+                {
+                    BinaryFormatter binFmt = new BinaryFormatter();
+                    binFmt.Serialize(file, obj);
+                    file.Close();
+                }
             }
             catch (Exception e1)
             {
