@@ -16,7 +16,7 @@ namespace Jalbetor.Serializer
             {
                 throw new Exception("对象未标记序列化");
             }
-            var data = GetBytsFromObj(obj);
+            var data = GetBytesFromObj(obj);
             return WriteFile(filename, data);
         }
 
@@ -61,8 +61,8 @@ namespace Jalbetor.Serializer
             {
                 throw new Exception("对象未标记序列化");
             }
-            var data = GetBytsFromObj(obj);
-            ReverseXor1(data);
+            var data = GetBytesFromObj(obj);
+            ReverseXor(data);
             return WriteFile(filename, data);
         }
 
@@ -76,7 +76,7 @@ namespace Jalbetor.Serializer
             if (!File.Exists(filename)) return null;
             object result = null;
             var arrIn = File.ReadAllBytes(filename);
-            XorReverse2(arrIn);
+            XorReverse(arrIn);
             using (MemoryStream ms = new MemoryStream(arrIn))
             {
                 if (Formatter == null) Formatter = new BinaryFormatter();
@@ -98,7 +98,7 @@ namespace Jalbetor.Serializer
             }
         }
         //从对象获得字节流
-        private static byte[] GetBytsFromObj(object obj)
+        private static byte[] GetBytesFromObj(object obj)
         {
             byte[] result = null;
             if (Formatter == null) Formatter = new BinaryFormatter();
@@ -110,7 +110,7 @@ namespace Jalbetor.Serializer
             return result;
         }
         //先反转再异或
-        private static void ReverseXor1(Byte[] arr)
+        private static void ReverseXor(Byte[] arr)
         {
             Array.Reverse(arr);
             for (int i = 0; i <= arr.Length - 1; i++)
@@ -118,8 +118,8 @@ namespace Jalbetor.Serializer
                 arr[i] = (byte)(arr[i] ^ 0xFF);
             }
         }
-        //先异后再转换
-        private static void XorReverse2(Byte[] arr)
+        //先异或再反转
+        private static void XorReverse(Byte[] arr)
         {
             for (int i = 0; i <= arr.Length - 1; i++)
             {
@@ -142,15 +142,15 @@ namespace Jalbetor.Serializer
         }
         private static bool WriteFile(string filename, byte[] arr)
         {
-            string str00 = System.IO.Path.GetTempFileName();
-            System.IO.File.WriteAllBytes(str00, arr);
-            if (!System.IO.File.Exists(str00)) return false;
+            string tempFileName = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(tempFileName, arr);
+            if (!System.IO.File.Exists(tempFileName)) return false;
             if (System.IO.File.Exists(filename))
             {
                 try { System.IO.File.Delete(filename); }
                 catch { return false; }
             }
-            System.IO.File.Move(str00, filename);
+            System.IO.File.Move(tempFileName, filename);
             return File.Exists(filename);
         }
     }
