@@ -76,7 +76,7 @@ namespace Jalbetor.WinForm
             public int LEFT, RIGHT, TOP, BOTTOM;
         }
         [DllImport("dwmapi", EntryPoint = "DwmIsCompositionEnabled")]
-        internal static extern void isUsedAero(ref int INT);
+        internal static extern void isUsedAero(ref int pfEnabled);
         [DllImport("dwmapi", EntryPoint = "DwmExtendFrameIntoClientArea")]
         internal static extern void Transparency(IntPtr handle, ref RECT rect);
 
@@ -86,38 +86,38 @@ namespace Jalbetor.WinForm
         /// <summary>
         /// 注册移动
         /// </summary>
-        /// <param name="int"></param>
-        public static void MoveControl(IntPtr @int)
+        /// <param name="handle"></param>
+        public static void MoveControl(IntPtr handle)
         {
             ReleaseCapture();
-            SendMessage(@int, WM_SYSCOMMAND, SC_MOVE + HTCAPTION, 0);
+            SendMessage(handle, WM_SYSCOMMAND, SC_MOVE + HTCAPTION, 0);
         }
         /// <summary>
         /// 设置阴影效果
         /// </summary>
-        /// <param name="int"></param>
-        public static void SetShadowWithForm(IntPtr @int)
+        /// <param name="handle"></param>
+        public static void SetShadowWithForm(IntPtr handle)
         {
-            int num = 2;
-            DwmSetWindowAttribute(@int, 2, ref num, 4);
-            MARGINS mARGins = new MARGINS()
+            int attrValue = 2;
+            DwmSetWindowAttribute(handle, 2, ref attrValue, 4);
+            MARGINS margins = new MARGINS()
             {
                 bottomHeight = 1,
                 leftWidth = 1,
                 rightWidth = 1,
                 topHeight = 1
             };
-            DwmExtendFrameIntoClientArea(@int, ref mARGins);
+            DwmExtendFrameIntoClientArea(handle, ref margins);
 
         }
-        public static void SetTransparency(IntPtr @int)
+        public static void SetTransparency(IntPtr handle)
         {
             int i = 0;
             isUsedAero(ref i);
             if (i < 1) return;
             Win32API.RECT _rect;
             _rect.LEFT = _rect.TOP = _rect.BOTTOM = _rect.RIGHT = -1;
-            Win32API.Transparency(@int, ref _rect);
+            Win32API.Transparency(handle, ref _rect);
         }
         /// <summary>
         /// 冻结玻璃效果
