@@ -49,8 +49,8 @@ namespace Jalbetor.Windows
                     version = obj["PartComponent"].ToString();
                 }
                 // 方法2
-                ManagementObjectSearcher mosSvStype = new ManagementObjectSearcher("root\\CIMV2", "SELECT Caption FROM Win32_OperatingSystem");
-                foreach (ManagementObject obj in mosSvStype.Get())
+                ManagementObjectSearcher mosCaption = new ManagementObjectSearcher("root\\CIMV2", "SELECT Caption FROM Win32_OperatingSystem");
+                foreach (ManagementObject obj in mosCaption.Get())
                 {
                     version = obj["Caption"].ToString();
                 }
@@ -122,7 +122,7 @@ namespace Jalbetor.Windows
             foreach (ManagementObject item in theMachineObjects)
             {
                 var serviceName = item["ServiceName"] as string ?? "";
-                //过滤掉VWware虚拟网卡
+                //过滤掉VMware虚拟网卡
                 if ((bool)item["IPEnabled"] && !serviceName.ToLower().Contains("vmnetadapter")
                     && !serviceName.ToLower().Contains("ppoe") && !serviceName.ToLower().Contains("bthpan")
                       && !serviceName.ToLower().Contains("tapvpn") && !serviceName.ToLower().Contains("ndisip")
@@ -179,7 +179,7 @@ namespace Jalbetor.Windows
                             continue;
                         }
 
-                        //过滤掉VWware虚拟网卡
+                        //过滤掉VMware虚拟网卡
                         if (serviceName.ToLower().Contains("vmnetadapter")
                               || serviceName.ToLower().Contains("ppoe")
                               || serviceName.ToLower().Contains("bthpan")
